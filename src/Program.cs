@@ -122,9 +122,9 @@ namespace ExportAdc
             public double Height { get; }
 
             /// <summary>
-            /// Pads always report -1. For bumps this is Height + Width/2, and Width equals Height,
-            /// which is twice Radius times pixelSize. So radius 2 with pixel size 1 gives 4 + 2 =
-            /// 6.
+            /// Pads always report -1. For bumps this is the mean of Height and Width, and Width
+            /// equals Height, which is twice Radius times pixelSize. So radius 2 with pixel size 1
+            /// gives 4.
             /// </summary>
             public double Diameter
             {
@@ -134,7 +134,7 @@ namespace ExportAdc
                     {
                         return -1;
                     }
-                    return Height + Width / 2;
+                    return (Height + Width) / 2;
                 }
             }
 
@@ -620,10 +620,9 @@ namespace ExportAdc
                     var chippingRes = new ChippingRes(scanResultPath, new PixelSize(pixelSize, pixelSize));
                     foreach (var data in chippingRes.Get)
                     {
-                        // The chipping record id is divided by the record pitch after lookup.
-                        // Surface and probe records divide their index by the pitch before lookup
-                        // instead.
-                        var defect = new MyDefect(data, dieCoordTranslator, defectIdCalculator.GetRecordId((int)data.index) / data.RecordData.RecordPitch, "Chipping.flt");
+                        // The record number is the byte index divided by the record pitch, as for
+                        // surface and probe records.
+                        var defect = new MyDefect(data, dieCoordTranslator, defectIdCalculator.GetRecordId((int)data.index / data.RecordData.RecordPitch), "Chipping.flt");
                         surfaceData.Add(defect);
                     }
                 }
