@@ -7,19 +7,20 @@ namespace SysCoords
 {
     /// <summary>
     /// The placement of one die on the chuck: its corner (die coordinate 0, 0) lies at
-    /// (ChuckX, ChuckY) and the die is turned by Degrees.
+    /// (chuckX, chuckY) and the die is turned by Degrees.
     /// </summary>
     public class AffineTransform
     {
+        private readonly double _chuckX;
+        private readonly double _chuckY;
+
         public AffineTransform(double chuckX, double chuckY, double degrees)
         {
-            ChuckX = chuckX;
-            ChuckY = chuckY;
+            _chuckX = chuckX;
+            _chuckY = chuckY;
             Degrees = degrees;
         }
 
-        public double ChuckX { get; }
-        public double ChuckY { get; }
         public double Degrees { get; }
 
         public ChuckCoord Apply(double x, double y)
@@ -27,7 +28,7 @@ namespace SysCoords
             var radians = Degrees * Math.PI / 180;
             var cos = Math.Cos(radians);
             var sin = Math.Sin(radians);
-            return new ChuckCoord(ChuckX + x * cos - y * sin, ChuckY + x * sin + y * cos);
+            return new ChuckCoord(_chuckX + x * cos - y * sin, _chuckY + x * sin + y * cos);
         }
     }
 
