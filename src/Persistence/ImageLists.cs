@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Env;
 using SysCoords;
 
@@ -88,12 +89,12 @@ namespace Persistence
 
         public RevisitImageData GetColorImageData(WaferCoord waferCoord, int recipeId, out int recipe)
         {
-            return ImageData.Find(_images.FindAll(e => e.isColor), waferCoord.X, waferCoord.Y, recipeId, out recipe);
+            return ImageData.Find(_images.Where(e => e.isColor), waferCoord.X, waferCoord.Y, recipeId, out recipe);
         }
 
         public RevisitImageData GetGreyImageData(WaferCoord waferCoord, int recipeId, out int recipe)
         {
-            return ImageData.Find(_images.FindAll(e => e.isGrayRevisit), waferCoord.X, waferCoord.Y, recipeId, out recipe);
+            return ImageData.Find(_images.Where(e => e.isGrayRevisit), waferCoord.X, waferCoord.Y, recipeId, out recipe);
         }
     }
 
