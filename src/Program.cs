@@ -581,12 +581,12 @@ namespace ExportAdc
                 }
 
                 double pixelSize;
-                // If the pixel size cannot be parsed, the run goes on with pixelSize 0, so every
-                // scaled size and area becomes 0.
+                // Without a pixel size no size or area can be scaled, so the run ends here.
                 if (!double.TryParse(IniFileHelper.ReadValue("General", "Scan2DPixelSize", productInfoFileUtil.FilePath), out pixelSize))
                 {
                     Console.Error.WriteLine("Failed to read Scan2DPixelSize from ProductInfo.ini");
                     Console.WriteLine("Exit...");
+                    return ExitCodes.UnknownError;
                 }
                 // This buffer is reused for each page read. Only the first count entries are valid
                 // after each read.

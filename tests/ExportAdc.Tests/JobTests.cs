@@ -65,6 +65,10 @@ namespace ExportAdc.Tests
             var badPitch = CopySample();
             File.WriteAllText(Path.Combine(badPitch, "ProductInfo.ini"), "[General]\nScan2DPixelSize=2\nDiePitchX=-5\nDiePitchY=5000\n");
             Assert.Equal(253, Run("-srp=" + badPitch, TableMap));
+            var noPixelSize = CopySample();
+            File.WriteAllText(Path.Combine(noPixelSize, "ProductInfo.ini"), "[General]\nDiePitchX=5000\nDiePitchY=5000\n");
+            Assert.Equal(252, Run("-srp=" + noPixelSize, TableMap));
+            Assert.False(File.Exists(CsvPath(noPixelSize)));
         }
 
         [Fact]
