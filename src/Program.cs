@@ -671,10 +671,11 @@ namespace ExportAdc
                         // does not vote for a cluster.
                         surfHash.add(surfaceData[si].x, surfaceData[si].y, si);
                             
-                        // The search radius is capped at the larger die pitch. Because the exact
-                        // edge-to-edge distance below is the real test, this cap only limits how
-                        // many candidates the hash returns.
-                        List<long> res = surfHash.find(surfaceData[si].x, surfaceData[si].y, Math.Min(clusteringDist, (double)Math.Max(dieCoordTranslator.DiePitchX, dieCoordTranslator.DiePitchY)));
+                        // As for grouping, the hash radius adds 100 to clusteringDist, so candidates
+                        // whose centres are far apart but whose box edges come within
+                        // clusteringDist are still found. The radius is capped at the larger die
+                        // pitch; the exact edge-to-edge distance below is the real test.
+                        List<long> res = surfHash.find(surfaceData[si].x, surfaceData[si].y, Math.Min(clusteringDist + 100, (double)Math.Max(dieCoordTranslator.DiePitchX, dieCoordTranslator.DiePitchY)));
 
                         res.Sort();
 
@@ -703,14 +704,13 @@ namespace ExportAdc
                                     {
                                         if (ClusterMap[cluster_of_processed_res] != null)
                                         {
-                                            // Only the ClusterId fields are rewritten here. The
-                                            // members stay in the old ClusterMap list and are not
-                                            // moved into the current one. A later relabel that
-                                            // goes through either list can therefore miss defects
-                                            // listed only in the other list.
+                                            // The members are relabelled and joined to the
+                                            // current list, so a later relabel of the current
+                                            // cluster reaches them too.
                                             foreach (var index in ClusterMap[cluster_of_processed_res])
                                             {
                                                 surfaceData[index].ClusterId = current_cluster;
+                                                ClusterMap[current_cluster].AddFirst(index);
                                             }
                                         }
                                     }

@@ -108,6 +108,7 @@ namespace ExportAdc.Tests
             Assert.NotEqual(_run.Row("1000001")["ClusterId"], _run.Row("1000002")["ClusterId"]);
             // 1000003 and 2000000 are 1 um apart across the border of dies 0 and 1.
             Assert.NotEqual(_run.Row("1000003")["ClusterId"], _run.Row("2000000")["ClusterId"]);
+            Assert.Single(RunChainOfDefects("-cld=35").Select(e => e["ClusterId"]).Distinct());
         }
 
         [Fact]
@@ -156,6 +157,21 @@ namespace ExportAdc.Tests
             File.Delete(Path.Combine(folder, "DefectLut.dat"));
             Assert.Equal(0, Run("-srp=" + folder, TableMap));
             Assert.Empty(ReadCsv(folder));
+        }
+
+        /// <summary>
+        /// Five surface defects of 10 um on die 1, 40 um apart centre to centre and 30 um box to
+        /// box, read in the order 6000, 6080, 6160, 6120, 6040: the fourth joins the second and
+        /// the third, the fifth the first and the second. Their areas are 4 to 20 um^2.
+        /// </summary>
+        private static List<Dictionary<string, string>> RunChainOfDefects(string distanceArg)
+        {
+            var folder = CopySample();
+            var xs = new[] { 6000.0, 6080, 6160, 6120, 6040 };
+            WriteTable(Path.Combine(folder, "Surface.flt"), new[] { "ActualX", "ActualY", "BoxWidth", "BoxHeight", "area" },
+                xs.Select((x, i) => new[] { x, 1000, 5, 5, i + 1.0 }));
+            Assert.Equal(0, Run("-srp=" + folder, TableMap, distanceArg));
+            return ReadCsv(folder).Where(e => e["FileType"] == "surface.flt").ToList();
         }
     }
 }
