@@ -780,6 +780,7 @@ namespace ExportAdc
                                             foreach (var index in GroupMap[groupFromResults])
                                             {
                                                 surfaceData[index].GroupId = current_group;
+                                                GroupMap[current_group].AddFirst(index);
                                             }
                                         }
                                     }
@@ -795,9 +796,8 @@ namespace ExportAdc
                         surfaceData[si].GroupId = current_group;
                     }
 
-                    // Group totals are keyed by the group index. Because of relabelling, a group
-                    // that has been emptied in effect can still hold stale members in its list and
-                    // keep a total of its own.
+                    // Group totals are keyed by the group index. A group merged into another keeps
+                    // its old list and a total of its own, but no defect carries its id any more.
                     for (int i = 0; i < GroupMap.Count; i++)
                     {
                         double area = GroupMap[i].Sum(defectIndex => surfaceData[defectIndex].area);

@@ -119,6 +119,7 @@ namespace ExportAdc.Tests
             Assert.Equal(("108.00", "22.00"), (first["GroupArea"], first["GroupLength"]));
             Assert.NotEqual(first["GroupId"], _run.Row("1000002")["GroupId"]);
             Assert.Equal("56.00", _run.Row("1000002")["GroupArea"]);
+            Assert.All(RunChainOfDefects("-cd=35"), e => Assert.Equal(("0", "60.00", "170.00"), (e["GroupId"], e["GroupArea"], e["GroupLength"])));
         }
 
         [Fact]
