@@ -883,9 +883,7 @@ namespace ExportAdc
                             for (int i = 0; i < count; ++i)
                             {
                                 var obj = new MyObject(rawPads[i], pixelSize);
-                                // Pads add -1 each to the diameter sum but still count in objs. So
-                                // BumpAvgD is lowered whenever pads are present.
-                                bumpDiameterSum += obj.Diameter;
+                                // Pads have no diameter, so they add nothing to the diameter sum.
                                 objs.Add(obj);
                             }
                             count = padResFile.ReadNextPage(rawPads);
@@ -902,7 +900,6 @@ namespace ExportAdc
                             for (int i = 0; i < count; ++i)
                             {
                                 var obj = new MyObject(rawPads[i], pixelSize);
-                                bumpDiameterSum += obj.Diameter;
                                 objs.Add(obj);
                             }
                             count = padDataResFile.ReadNextPage(rawPads);
@@ -960,9 +957,10 @@ namespace ExportAdc
                     surfaceData.AddRange(probeData);
                 }
 
-                // This is the mean Diameter over all bumps and pads. It is written as BumpAvgD,
-                // and it is 0 when no bumps or pads were read.
-                var groupLengthOfLargestBump = objs.Count > 0 ? bumpDiameterSum / objs.Count : 0;
+                // This is the mean Diameter over the bumps, pads left out. It is written as
+                // BumpAvgD, and it is 0 when no bumps were read.
+                var bumpCount = objs.Count(e => !e.IsPad);
+                var groupLengthOfLargestBump = bumpCount > 0 ? bumpDiameterSum / bumpCount : 0;
 
                 IDefectLut ld = new EmptyDefectLut();
                 if (File.Exists(Path.Combine(scanResultPath, "DefectLut.dat")))

@@ -132,8 +132,8 @@ namespace ExportAdc.Tests
             Assert.Equal(("-1.00", "20.00", "12.00", "34.00"), (pad["Diameter"], pad["Obj Width"], pad["Obj Height"], pad["BoxDist"]));
             var none = _run.Row("1000004", "B");
             Assert.Equal(("0.00", "0.00", "0"), (none["Bx"], none["Diameter"], none["BClass"]));
-            // Two bumps of 8 and 12 and two pads of -1.
-            Assert.All(_run.Rows, e => Assert.Equal("4.50", e["BumpAvgD"]));
+            // Two bumps of 8 and 12; the two pads have no diameter.
+            Assert.All(_run.Rows, e => Assert.Equal("10.00", e["BumpAvgD"]));
         }
 
         [Fact]
