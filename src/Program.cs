@@ -603,9 +603,9 @@ namespace ExportAdc
                     // The first table-map key containing "surface" (case-insensitive) supplies the
                     // table id. First throws if no key matches, and that exception ends the run
                     // with UnknownError.
-                    string ML0ReviewTable = tablesToIdsDict.Keys.First(e => e.ToLower().Contains("surface"));
+                    string surfaceTableName = tablesToIdsDict.Keys.First(e => e.ToLower().Contains("surface"));
 
-                    ReadSurfaceDefectsFromFile(surfaceDefectsFileUtil, rawSurfaces, pixelSize, dieCoordTranslator, surfaceData, tablesToIdsDict[ML0ReviewTable], "surface.flt");                       
+                    ReadSurfaceDefectsFromFile(surfaceDefectsFileUtil, rawSurfaces, pixelSize, dieCoordTranslator, surfaceData, tablesToIdsDict[surfaceTableName], "surface.flt");                       
                 }
 
                 var chippingFilePath = Path.Combine(scanResultPath, "Chipping.flt");
@@ -615,8 +615,8 @@ namespace ExportAdc
                 }
                 else
                 {
-                    string chippingFileName = tablesToIdsDict.Keys.First(e => e.ToLower().Contains("chipping"));
-                    var defectIdCalculator = new DefectIdCalculator(tablesToIdsDict[chippingFileName]);
+                    string chippingTableName = tablesToIdsDict.Keys.First(e => e.ToLower().Contains("chipping"));
+                    var defectIdCalculator = new DefectIdCalculator(tablesToIdsDict[chippingTableName]);
                     var chippingRes = new ChippingRes(scanResultPath, new PixelSize(pixelSize, pixelSize));
                     foreach (var data in chippingRes.Get)
                     {
@@ -635,11 +635,11 @@ namespace ExportAdc
                 }
                 else
                 {
-                    var ml0ProbeReviewTableName = tablesToIdsDict.Keys.First(e => e.ToLower().Contains("prob"));
-                    var defectIdCalculator = new DefectIdCalculator(tablesToIdsDict[ml0ProbeReviewTableName]);
-                    var probeResIndex = new MetaData(Path.Combine(scanResultPath, "Prob.flt.md"));// should not be hardcoded
+                    var probeTableName = tablesToIdsDict.Keys.First(e => e.ToLower().Contains("prob"));
+                    var defectIdCalculator = new DefectIdCalculator(tablesToIdsDict[probeTableName]);
+                    var probeMetaData = new MetaData(Path.Combine(scanResultPath, "Prob.flt.md"));// should not be hardcoded
                     var rawProbs = new RawProb[1000];
-                    var probeResFile = new ResFile<RawProb>(probeResIndex, 500, probeFile);
+                    var probeResFile = new ResFile<RawProb>(probeMetaData, 500, probeFile);
                     int count = probeResFile.ReadNextPage(rawProbs);
                     while (count > 0)
                     {
@@ -649,7 +649,7 @@ namespace ExportAdc
                             var waferCoord = new WaferCoord(probe.ActualX, probe.ActualY);
                             var dieCoord = dieCoordTranslator.DieCoord(waferCoord);
                             var displayIndex = dieCoordTranslator.DisplayIndex(waferCoord);
-                            var defect = new MyDefect(probe, dieCoord, displayIndex, defectIdCalculator.GetRecordId((int)probe.index / probeResIndex._pitch), "Prob.flt");
+                            var defect = new MyDefect(probe, dieCoord, displayIndex, defectIdCalculator.GetRecordId((int)probe.index / probeMetaData._pitch), "Prob.flt");
                             probeData.Add(defect);
                         }
                         count = probeResFile.ReadNextPage(rawProbs);
@@ -827,22 +827,22 @@ namespace ExportAdc
                 var bumpDataFile = new LanvonoInspectionFileUtil(scanResultPath, "s_Bumps.dat");
                 if (bumpFile.Exists() || bumpDataFile.Exists())
                 {
-                    var rawBump = new RawBump[1000];
+                    var rawBumps = new RawBump[1000];
                     if (bumpFile.Exists())
                     {
                         var bumpResFile = new ResFile<RawBump>(new MetaData(bumpFile.MdFilePath), 500, bumpFile.FilePath);
                         Console.WriteLine("MyRes-Info - Bump Defect Count : " + bumpResFile.Size);
 
-                        var count = bumpResFile.ReadNextPage(rawBump);
+                        var count = bumpResFile.ReadNextPage(rawBumps);
                         while (count > 0)
                         {
                             for (int i = 0; i < count; ++i)
                             {
-                                var obj = new MyObject(rawBump[i], pixelSize);
+                                var obj = new MyObject(rawBumps[i], pixelSize);
                                 bumpDiameterSum += obj.Diameter;
                                 objs.Add(obj);
                             }
-                            count = bumpResFile.ReadNextPage(rawBump);
+                            count = bumpResFile.ReadNextPage(rawBumps);
                         }
                     }
                     if (bumpDataFile.Exists())
@@ -850,16 +850,16 @@ namespace ExportAdc
                         var bumpDataResFile = new ResFile<RawBump>(new MetaData(bumpDataFile.MdFilePath), 500, bumpDataFile.FilePath);
                         Console.WriteLine("MyRes-Info - Bump Data Count : " + bumpDataResFile.Size);
 
-                        var count = bumpDataResFile.ReadNextPage(rawBump);
+                        var count = bumpDataResFile.ReadNextPage(rawBumps);
                         while (count > 0)
                         {
                             for (int i = 0; i < count; ++i)
                             {
-                                var obj = new MyObject(rawBump[i], pixelSize);
+                                var obj = new MyObject(rawBumps[i], pixelSize);
                                 bumpDiameterSum += obj.Diameter;
                                 objs.Add(obj);
                             }
-                            count = bumpDataResFile.ReadNextPage(rawBump);
+                            count = bumpDataResFile.ReadNextPage(rawBumps);
                         }
                     }
                 }
@@ -960,12 +960,12 @@ namespace ExportAdc
                 // This is the mean Diameter over the bumps, pads left out. It is written as
                 // BumpAvgD, and it is 0 when no bumps were read.
                 var bumpCount = objs.Count(e => !e.IsPad);
-                var groupLengthOfLargestBump = bumpCount > 0 ? bumpDiameterSum / bumpCount : 0;
+                var bumpAvgDiameter = bumpCount > 0 ? bumpDiameterSum / bumpCount : 0;
 
-                IDefectLut ld = new EmptyDefectLut();
+                IDefectLut defectLut = new EmptyDefectLut();
                 if (File.Exists(Path.Combine(scanResultPath, "DefectLut.dat")))
                 {
-                    ld = new DefectLut(scanResultPath);
+                    defectLut = new DefectLut(scanResultPath);
                 }
 
                 using (var output = new StreamWriter(outTempFile, false, Encoding.UTF8, 4096))
@@ -989,7 +989,7 @@ namespace ExportAdc
                         validImages.Clear();
                         var imagesData = new List<RevisitImageData>();
 
-                        int recipeId = ld.Get(surface._waferCoord).RecipeId;
+                        int recipeId = defectLut.Get(surface._waferCoord).RecipeId;
 
                         int revisitColorRecipe;
                         var colorData = revisitIndex.GetColorImageData(defectWaferCoord, recipeId, out revisitColorRecipe);
@@ -1081,7 +1081,7 @@ namespace ExportAdc
                                 angle = -af.Degrees;
                             }
 
-                            output.WriteLine($"{surface.toString},{defectGroupArea:F2},{defectGroupLength:F2},{edgeDist:F2},{groupLengthOfLargestBump:F2},{angle:F3}" + 
+                            output.WriteLine($"{surface.toString},{defectGroupArea:F2},{defectGroupLength:F2},{edgeDist:F2},{bumpAvgDiameter:F2},{angle:F3}" + 
                                 $",{validImage.RecipeId},{validImage.imageName},{validImage.imageType},{validImage.pixelSize.Sxy:F2}" +
                                 $",{validImage.location.Dx},{validImage.location.Dy},{validImage.refPixelSize.Sxy:F3},{validImage.refLocation.Dx},{validImage.refLocation.Dy}");
                         }
@@ -1106,8 +1106,8 @@ namespace ExportAdc
 
         private static void ReadSurfaceDefectsFromFile(LanvonoInspectionFileUtil surfaceDefectsFileUtil, RawSurface[] rawSurfaceData, double pixelSize, DieCoordTranslator dieCoordTranslator, List<MyDefect> surfaceData, int tableId, string fileName)
         {
-            var surfaceResourceIndex = new MetaData(surfaceDefectsFileUtil.MdFilePath);
-            var surfaceResFile = new ResFile<RawSurface>(surfaceResourceIndex, 500, surfaceDefectsFileUtil.FilePath);
+            var surfaceMetaData = new MetaData(surfaceDefectsFileUtil.MdFilePath);
+            var surfaceResFile = new ResFile<RawSurface>(surfaceMetaData, 500, surfaceDefectsFileUtil.FilePath);
             Console.WriteLine("MyRes-Info - Surface Defect Count : " + surfaceResFile.Size);
 
             var count = surfaceResFile.ReadNextPage(rawSurfaceData);
@@ -1117,10 +1117,10 @@ namespace ExportAdc
                 for (int i = 0; i < count; ++i)
                 {
                     var waferCoord = new WaferCoord(rawSurfaceData[i].ActualX, rawSurfaceData[i].ActualY);
-                    MyDefect md = new MyDefect(rawSurfaceData[i], pixelSize,
+                    MyDefect defect = new MyDefect(rawSurfaceData[i], pixelSize,
                                 waferCoord, dieCoordTranslator, 
-                                defectIdCalculator.GetRecordId((int)rawSurfaceData[i].index / surfaceResourceIndex._pitch), fileName);
-                    surfaceData.Add(md);
+                                defectIdCalculator.GetRecordId((int)rawSurfaceData[i].index / surfaceMetaData._pitch), fileName);
+                    surfaceData.Add(defect);
                 }
                 count = surfaceResFile.ReadNextPage(rawSurfaceData);
             }
@@ -1171,7 +1171,7 @@ namespace ExportAdc
                 .Select(value => value.Split(new[] { '=' }))
                 .ToDictionary(pair => pair[0], pair => int.Parse(pair[1]));
             var myEnumerable = tablesToIdsDict.Select(pair => pair.Key + "=" + pair.Value);
-            var tablesToIdsArgVar2 = String.Join("; ", myEnumerable);
+            var tablesToIdsText = String.Join("; ", myEnumerable);
 
             var clusteringDistArgValue = CmdLineHelper.GetNamedArgumentValue("cld", string.Empty);
             if (!string.IsNullOrEmpty(clusteringDistArgValue))
@@ -1212,7 +1212,7 @@ namespace ExportAdc
             }
 
 
-            Console.WriteLine("MyRes-Info-Main - Arguments \n ScanResultIdArgName: " + scanResultPath + " \n TablesToIdsArgName: " + tablesToIdsArgVar2 + " \nConnectedDistArgName: " + connectedDistArgValue + " \nClusteringDistArgName: " + clusteringDistArgValue + " \n");
+            Console.WriteLine("MyRes-Info-Main - Arguments \n ScanResultIdArgName: " + scanResultPath + " \n TablesToIdsArgName: " + tablesToIdsText + " \nConnectedDistArgName: " + connectedDistArgValue + " \nClusteringDistArgName: " + clusteringDistArgValue + " \n");
 
             return true;
         }
