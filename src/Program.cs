@@ -540,8 +540,7 @@ namespace ExportAdc
                     return ExitCodes.InvalidArguments;
                 }
 
-                var now = DateTime.Now;
-                var calcId = now.Ticks.ToString();
+                var calcId = DateTime.Now.Ticks.ToString();
                 var adcPath = Path.Combine(scanResultPath, "ADC");
                 // Output is written to a temp file named with the current ticks and copied to
                 // Surface2Bump.csv only at the end. An earlier failure therefore leaves no CSV at
@@ -662,7 +661,7 @@ namespace ExportAdc
 
                 if (clusteringDist > 0)
                 {
-                    var surfHash = new C2dHash((double) 100, 1000000);
+                    var surfHash = new C2dHash(100, 1000000);
 
                     for (int si = 0; si < surfaceData.Count; si++)
                     {
@@ -675,7 +674,7 @@ namespace ExportAdc
                         // whose centres are far apart but whose box edges come within
                         // clusteringDist are still found. The radius is capped at the larger die
                         // pitch; the exact edge-to-edge distance below is the real test.
-                        List<long> res = surfHash.find(surfaceData[si].x, surfaceData[si].y, Math.Min(clusteringDist + 100, (double)Math.Max(dieCoordTranslator.DiePitchX, dieCoordTranslator.DiePitchY)));
+                        List<long> res = surfHash.find(surfaceData[si].x, surfaceData[si].y, Math.Min(clusteringDist + 100, Math.Max(dieCoordTranslator.DiePitchX, dieCoordTranslator.DiePitchY)));
 
                         res.Sort();
 
@@ -742,7 +741,7 @@ namespace ExportAdc
 
                 if (connectedDist > 0)
                 {
-                    var surfHash = new C2dHash((double) 100, 1000000);
+                    var surfHash = new C2dHash(100, 1000000);
 
                     for (int si = 0; si < surfaceData.Count; si++)
                     {
@@ -751,7 +750,7 @@ namespace ExportAdc
                             // The hash radius adds 100 to connectedDist, so candidates whose
                             // centres are far apart but whose box edges come within connectedDist
                             // are still found. The radius is capped at the larger die pitch.
-                            List<long> res = surfHash.find(surfaceData[si].x, surfaceData[si].y, Math.Min(connectedDist + 100, (double)Math.Max(dieCoordTranslator.DiePitchX, dieCoordTranslator.DiePitchY)));
+                            List<long> res = surfHash.find(surfaceData[si].x, surfaceData[si].y, Math.Min(connectedDist + 100, Math.Max(dieCoordTranslator.DiePitchX, dieCoordTranslator.DiePitchY)));
 
                             res.Sort();
 
@@ -800,8 +799,7 @@ namespace ExportAdc
                     // its old list and a total of its own, but no defect carries its id any more.
                     for (int i = 0; i < GroupMap.Count; i++)
                     {
-                        double area = GroupMap[i].Sum(defectIndex => surfaceData[defectIndex].area);
-                        groupArea[i] = area;
+                        groupArea[i] = GroupMap[i].Sum(defectIndex => surfaceData[defectIndex].area);
 
                         // Group extents are clamped at 0 on the low side only. For example, boxes
                         // that span x from -5 to 40 give xMin 0, so that span counts as 40 and not
@@ -813,8 +811,7 @@ namespace ExportAdc
 
                         // Group length is the longer side of the union bounding box, not the sum
                         // of the member lengths.
-                        double length = Math.Max(xMax - xMin, yMax - yMin);
-                        groupLength[i] = length;
+                        groupLength[i] = Math.Max(xMax - xMin, yMax - yMin);
                     }
                 }
 
@@ -882,9 +879,8 @@ namespace ExportAdc
                         {
                             for (int i = 0; i < count; ++i)
                             {
-                                var obj = new MyObject(rawPads[i], pixelSize);
                                 // Pads have no diameter, so they add nothing to the diameter sum.
-                                objs.Add(obj);
+                                objs.Add(new MyObject(rawPads[i], pixelSize));
                             }
                             count = padResFile.ReadNextPage(rawPads);
                         }
@@ -899,8 +895,7 @@ namespace ExportAdc
                         {
                             for (int i = 0; i < count; ++i)
                             {
-                                var obj = new MyObject(rawPads[i], pixelSize);
-                                objs.Add(obj);
+                                objs.Add(new MyObject(rawPads[i], pixelSize));
                             }
                             count = padDataResFile.ReadNextPage(rawPads);
                         }
@@ -913,7 +908,7 @@ namespace ExportAdc
 
                 if (objs.Count > 0)
                 {
-                    var bumpHash = new C2dHash((double) 100, 1000000);
+                    var bumpHash = new C2dHash(100, 1000000);
                     for (int i = 0; i < objs.Count; ++i)
                     {
                         bumpHash.add(objs[i].X, objs[i].Y, i);
@@ -1170,8 +1165,7 @@ namespace ExportAdc
                 .Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(value => value.Split(new[] { '=' }))
                 .ToDictionary(pair => pair[0], pair => int.Parse(pair[1]));
-            var myEnumerable = tablesToIdsDict.Select(pair => pair.Key + "=" + pair.Value);
-            var tablesToIdsText = String.Join("; ", myEnumerable);
+            var tablesToIdsText = String.Join("; ", tablesToIdsDict.Select(pair => pair.Key + "=" + pair.Value));
 
             var clusteringDistArgValue = CmdLineHelper.GetNamedArgumentValue("cld", string.Empty);
             if (!string.IsNullOrEmpty(clusteringDistArgValue))
