@@ -338,10 +338,10 @@ namespace ExportAdc
             /// Chipping results are already in physical units, so width, height and area are not
             /// scaled by pixelSize.
             /// </summary>
-            public MyDefect(ChippingRes.Data res, DieCoordTranslator dieCoordTranslator, int defectId, string fileType) : base(res.viewPosition.X, res.viewPosition.Y, res.Width, res.Hight)
+            public MyDefect(ChippingRes.Data res, DieCoordTranslator dieCoordTranslator, int defectId, string fileType) : base(res.viewPosition.X, res.viewPosition.Y, res.Width, res.Height)
             {
                 _defectId = defectId;
-                _Length = Math.Max(res.Width, res.Hight);
+                _Length = Math.Max(res.Width, res.Height);
                 _waferCoord = res.viewPosition;
                 _dieCoord = dieCoordTranslator.DieCoord(_waferCoord);
                 // The display index here comes from res.position, while the die coordinate comes

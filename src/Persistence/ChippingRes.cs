@@ -29,7 +29,7 @@ namespace Persistence
             public WaferCoord position;
             public WaferCoord viewPosition;
             public double Width;
-            public double Hight;
+            public double Height;
             public double Area;
             public double reclassify;
             public double orgReclassify;
@@ -56,7 +56,7 @@ namespace Persistence
                         position = new WaferCoord(raw.x, raw.y),
                         viewPosition = new WaferCoord(raw.ActualX, raw.ActualY),
                         Width = raw.width * pixelSize.Sx,
-                        Hight = raw.height * pixelSize.Sy,
+                        Height = raw.height * pixelSize.Sy,
                         Area = raw.area * pixelSize.Sx * pixelSize.Sy,
                         reclassify = raw.reclassify,
                         orgReclassify = raw.orgReclassify,
