@@ -648,7 +648,7 @@ namespace ExportAdc
                             var waferCoord = new WaferCoord(probe.ActualX, probe.ActualY);
                             var dieCoord = dieCoordTranslator.DieCoord(waferCoord);
                             var displayIndex = dieCoordTranslator.DisplayIndex(waferCoord);
-                            var defect = new MyDefect(probe, dieCoord, displayIndex, defectIdCalculator.GetRecordId((int)probe.index / probeMetaData._pitch), "Prob.flt");
+                            var defect = new MyDefect(probe, dieCoord, displayIndex, defectIdCalculator.GetRecordId((int)probe.index / probeMetaData.RecordPitch), "Prob.flt");
                             probeData.Add(defect);
                         }
                         count = probeResFile.ReadNextPage(rawProbs);
@@ -1114,7 +1114,7 @@ namespace ExportAdc
                     var waferCoord = new WaferCoord(rawSurfaceData[i].ActualX, rawSurfaceData[i].ActualY);
                     MyDefect defect = new MyDefect(rawSurfaceData[i], pixelSize,
                                 waferCoord, dieCoordTranslator, 
-                                defectIdCalculator.GetRecordId((int)rawSurfaceData[i].index / surfaceMetaData._pitch), fileName);
+                                defectIdCalculator.GetRecordId((int)rawSurfaceData[i].index / surfaceMetaData.RecordPitch), fileName);
                     surfaceData.Add(defect);
                 }
                 count = surfaceResFile.ReadNextPage(rawSurfaceData);

@@ -21,15 +21,14 @@ namespace Persistence
     public class MetaData
     {
         public readonly string[] Columns;
-        public int _pitch;
 
         public MetaData(string mdPath)
         {
             Columns = File.ReadAllLines(mdPath).Select(e => e.Trim()).Where(e => e.Length > 0).ToArray();
-            _pitch = 8 * Columns.Length;
+            RecordPitch = 8 * Columns.Length;
         }
 
-        public int RecordPitch => _pitch;
+        public int RecordPitch { get; }
     }
 
     /// <summary>
