@@ -39,7 +39,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job1_ArgumentsAreRequiredAndRead()
+        public void ArgumentsAreRequiredAndRead()
         {
             var folder = CopySample();
             Assert.Equal(255, Run());
@@ -53,7 +53,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job2_RequiredInputsAndDiePitch()
+        public void RequiredInputsAndDiePitch()
         {
             foreach (var required in new[] { "ProductInfo.ini", "Recipe.ini", "DieAlignment.dat" })
             {
@@ -72,7 +72,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job3_SurfaceDefects()
+        public void SurfaceDefects()
         {
             var ids = _run.Rows.Where(e => e["FileType"] == "surface.flt").Select(e => e["DefectId"]).Distinct();
             // Record 5 lies in no image, so it writes no row.
@@ -84,7 +84,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job4_ChippingDefects()
+        public void ChippingDefects()
         {
             var row = _run.Row("2000000");
             Assert.Equal(("Chipping.flt", "20.00", "10.00", "120"), (row["FileType"], row["width"], row["height"], row["Area"]));
@@ -93,7 +93,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job5_ProbeMarkDefects()
+        public void ProbeMarkDefects()
         {
             var row = _run.Row("3000000");
             Assert.Equal(("Prob.flt", "30.00", "450"), (row["FileType"], row["width"], row["Area"]));
@@ -102,7 +102,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job6_ClusteringOnTheSameDie()
+        public void ClusteringOnTheSameDie()
         {
             Assert.Equal(_run.Row("1000000")["ClusterId"], _run.Row("1000001")["ClusterId"]);
             Assert.NotEqual(_run.Row("1000001")["ClusterId"], _run.Row("1000002")["ClusterId"]);
@@ -112,7 +112,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job7_Grouping()
+        public void Grouping()
         {
             var first = _run.Row("1000000");
             Assert.Equal(first["GroupId"], _run.Row("1000001")["GroupId"]);
@@ -123,7 +123,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job8_BumpsAndPadsLinkedToDefects()
+        public void BumpsAndPadsLinkedToDefects()
         {
             var bump = _run.Row("1000000");
             Assert.Equal(("6000.00", "8.00", "8.00", "1", "21.00"), (bump["Bx"], bump["Diameter"], bump["Obj Width"], bump["BClass"], bump["BoxDist"]));
@@ -137,7 +137,7 @@ namespace ExportAdc.Tests
         }
 
         [Fact]
-        public void Job9_ImageRows()
+        public void ImageRows()
         {
             var colour = _run.Row("1000000", "C");
             Assert.Equal(("rev_c_001.jpg", "1", "1.00", "330", "240"), (colour["ImageName"], colour["Recipe"], colour["PixelSize"], colour["ImageX"], colour["ImageY"]));
