@@ -908,10 +908,10 @@ namespace ExportAdc
 
                 if (objs.Count > 0)
                 {
-                    var bumpHash = new C2dHash(100, 1000000);
+                    var objectHash = new C2dHash(100, 1000000);
                     for (int i = 0; i < objs.Count; ++i)
                     {
-                        bumpHash.add(objs[i].X, objs[i].Y, i);
+                        objectHash.add(objs[i].X, objs[i].Y, i);
                     }
                     for (int i = 0; i < surfaceData.Count; ++i)
                     {
@@ -919,10 +919,10 @@ namespace ExportAdc
                         // Each surface, chipping or probe defect already in the list is linked to
                         // the object whose centre lies closest within a radius of 1000. Probe
                         // defects are added to this list only later, so they get no object.
-                        var bumpIndex = bumpHash.findClosest(surface.x, surface.y, 1000);
-                        if (bumpIndex >= 0)
+                        var objectIndex = objectHash.findClosest(surface.x, surface.y, 1000);
+                        if (objectIndex >= 0)
                         {
-                            surface.mergeObject(objs[(int)bumpIndex]);
+                            surface.mergeObject(objs[(int)objectIndex]);
                         }
                     }
                 }
